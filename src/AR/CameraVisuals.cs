@@ -6,8 +6,6 @@ using HarmonyLib;
 using ModelReplacement;
 using Unity.Netcode;
 using UnityEngine;
-using UnityEngine.InputSystem.HID;
-using UnityEngine.UIElements;
 using static ModelReplacement.Plugin;
 
 namespace AR

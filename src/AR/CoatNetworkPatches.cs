@@ -4,14 +4,12 @@ using BepInEx.Logging;
 using GameNetcodeStuff;
 using HarmonyLib;
 using ModelReplacement;
-using ModelReplacement.AvatarBodyUpdater;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using Unity.Collections;
 using Unity.Netcode;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 
 namespace AR
 {

@@ -1,6 +1,5 @@
 using BepInEx;
 using BepInEx.Configuration;
-using Dissonance;
 using GameNetcodeStuff;
 using HarmonyLib;
 using System;
