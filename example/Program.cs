@@ -14,6 +14,10 @@ var loader = new GameObject("BepInEx_Manager");
 loader.AddComponent<Plugin>();
 loader.AddComponent<CameraVisuals>();
 
+// The menu: GameNetworkManager starts before any NetworkManager, so the coat messages wait for one.
+GameNetworkManager game = new GameObject("GameNetworkManager").AddComponent<GameNetworkManager>();
+EngineLoop.Step(0f);
+
 NetworkManager host = new GameObject("Host").AddComponent<NetworkManager>();
 host.StartHost();
 NetworkManager client = new GameObject("Client").AddComponent<NetworkManager>();
@@ -26,16 +30,14 @@ var players = new PlayerControllerB[2, 2];
 for (int peer = 0; peer < 2; peer++)
     for (int owner = 0; owner < 2; owner++)
         players[peer, owner] = StartOfRound.SpawnPlayer(peers[peer], (ulong)owner + 1, peers[owner].LocalClientId);
-
-foreach (NetworkManager peer in peers)
-{
-    peer.SetSingleton();
-    new GameObject("StartOfRound").AddComponent<StartOfRound>();
-}
-host.SetSingleton();
-GameNetworkManager game = new GameObject("GameNetworkManager").AddComponent<GameNetworkManager>();
 game.localPlayerController = players[0, 0];
-EngineLoop.Step(0f);
+
+// The host loads the round; the client's next frame lets the waiting registration find its manager.
+host.SetSingleton();
+new GameObject("StartOfRound").AddComponent<StartOfRound>();
+client.SetSingleton();
+EngineLoop.Step(0.5f);
+new GameObject("StartOfRound").AddComponent<StartOfRound>();
 Print("players spawned, StartOfRound.Awake and GameNetworkManager.Start fired");
 
 for (int owner = 0; owner < 2; owner++)

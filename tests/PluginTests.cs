@@ -56,11 +56,12 @@ sealed class Session : IDisposable
         for (int peer = 0; peer < 2; peer++)
             for (int owner = 0; owner < 2; owner++)
                 made.Add((players[peer, owner] = StartOfRound.SpawnPlayer(peers[peer], (ulong)owner + 1, peers[owner].LocalClientId)).gameObject);
-        for (int peer = clientHooks ? 1 : 0; peer >= 0; peer--)
+        for (int peer = 0; peer < (clientHooks ? 2 : 1); peer++)
         {
             peers[peer].SetSingleton();
             Make("StartOfRound").AddComponent<StartOfRound>();
         }
+        peers[0].SetSingleton();
         Make("GameNetworkManager").AddComponent<GameNetworkManager>().localPlayerController = players[0, 0];
         EngineLoop.Step(0f);
     }
