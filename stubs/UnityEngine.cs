@@ -83,7 +83,6 @@ namespace UnityEngine
         {
             var component = (Component)Activator.CreateInstance(type, true);
             component.gameObject = this;
-            component.name = name;
             components.Add(component);
             component.Send("Awake");
             return component;
