@@ -74,13 +74,16 @@ void Print(string step)
         {
             PlayerControllerB player = players[peer, owner];
             var body = player.GetComponent<BodyReplacementBase>();
-            Transform clothes = body ? body.replacementModel?.transform.Find("Clothes") : null;
-            Transform shadowClothes = body ? body.replacementModelShadow?.transform.Find("Clothes") : null;
             Console.WriteLine($"  on the {peerNames[peer]}, the {peerNames[owner]}'s player: suit {(body ? body.GetType().Name : "none")}, scale {player.transform.localScale}, " +
                 $"HUDHelmetPosition {player.transform.Find("ScavengerModel/metarig/CameraContainer/MainCamera/HUDHelmetPosition").localPosition}, " +
                 $"view model {(body && body.replacementViewModel ? body.replacementViewModel.transform.localScale.ToString() : "none")}, " +
-                $"coat {(clothes ? (clothes.gameObject.activeSelf ? "shown" : "hidden") : "none")} (shadow {(shadowClothes ? (shadowClothes.gameObject.activeSelf ? "shown" : "hidden") : "none")})");
+                $"coat {Coat(body ? body.replacementModel : null)} (shadow {Coat(body ? body.replacementModelShadow : null)})");
         }
+    }
+    static string Coat(GameObject model)
+    {
+        Transform clothes = model ? model.transform.Find("Clothes") : null;
+        return clothes ? (clothes.gameObject.activeSelf ? "shown" : "hidden") : "none";
     }
     Console.WriteLine($"  local MainCamera {game.localPlayerController.transform.Find("ScavengerModel/metarig/CameraContainer/MainCamera").localPosition}");
 }

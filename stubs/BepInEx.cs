@@ -84,8 +84,8 @@ namespace BepInEx.Configuration
             {
                 string line = raw.Trim();
                 if (line.StartsWith("[") && line.EndsWith("]")) section = line.Substring(1, line.Length - 2);
-                else if (!line.StartsWith("#") && line.Contains('='))
-                    fileValues[(section, line.Substring(0, line.IndexOf('=')).Trim())] = line.Substring(line.IndexOf('=') + 1).Trim();
+                else if (!line.StartsWith("#") && line.Split('=', 2) is [string key, string value])
+                    fileValues[(section, key.Trim())] = value.Trim();
             }
         }
 
