@@ -270,6 +270,15 @@ public class PluginTests
             Assert.Equal((true, true), session.Coat(1, 0));
             EngineLoop.Step(0.5f);
             Assert.Equal((false, false), session.Coat(1, 0));
+
+            // A client whose manager is there at its round start asks for every stored choice at once.
+            session.Dispose();
+            using var joined = new Session(clientHooks: false);
+            joined.PutOn(0, 0, Capitano);
+            joined.PutOn(1, 0, Capitano);
+            joined.peers[1].SetSingleton();
+            joined.Make("StartOfRound").AddComponent<StartOfRound>();
+            Assert.Equal((false, false), joined.Coat(1, 0));
         }
         finally
         {

@@ -86,6 +86,8 @@ namespace AR
         {
             if (TryRegisterOnce())
             {
+                // A client that joins with its manager already there asks for the stored choices now.
+                RequestAllCoatStates();
                 return;
             }
 
@@ -122,6 +124,8 @@ namespace AR
             // A new NetworkManager session brings a new messaging manager, so handlers are
             // registered once per instance rather than once per process.
             if (ReferenceEquals(_registeredMessagingManager, cm)) return true; // already registered for this manager
+            // A new server session starts with no stored choices from an earlier one.
+            if (nm.IsServer) _coatStates.Clear();
 
             // client → server
             cm.RegisterNamedMessageHandler(MsgCoatSet, (senderClientId, reader) =>
@@ -297,6 +301,7 @@ namespace AR
             CoatNetworkPatches.RequestAllCoatStates();
             // Allow future cycles (co-op host, server join).
             CoatNetworkPatches.ResetRegistrationCoroutineFlag();
+            Destroy(gameObject);
         }
     }
 }
