@@ -23,7 +23,7 @@ namespace ModelReplacement
         {
             // Defaults to true, so the coat is worn unless the player turns it off. Section and
             // key share one name.
-            capitanoCoat = Plugin.config.Bind("Il Capitano Coat", "Il Capitano Coat", true, ("Disable to take off Capitano's coat"));
+            capitanoCoat = Plugin.config.Bind("Il Capitano Coat", "Il Capitano Coat", true, "Disable to take off Capitano's coat");
         }
         private void Awake()
         {
@@ -49,9 +49,9 @@ namespace ModelReplacement
 
             // The Harmony ID reuses the plugin GUID so its patches can be told apart from other
             // mods' patches.
-            Harmony val = new Harmony(modGUID);
-            val.PatchAll();
-            Logger.LogInfo((object)("Plugin " + modGUID + " is loaded!"));
+            Harmony harmony = new Harmony(modGUID);
+            harmony.PatchAll();
+            Logger.LogInfo("Plugin " + modGUID + " is loaded!");
         }
     }
     public static class Assets
