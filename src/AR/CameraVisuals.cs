@@ -70,8 +70,6 @@ namespace AR
 
         if (cameraContainerTransform != null)
         {
-            GameObject cameraContainerObject = cameraContainerTransform.gameObject;
-
             // Each costume sets three values: HUD helmet offset, whole-player scale and view-model
             // scale; the player scale also selects the terminal camera height later.
             if (playerGameObject.GetComponent<SCARAMOUCHE>())
@@ -255,7 +253,7 @@ namespace AR
                     obj.AddComponent<CoatSyncController>();
                 }
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
             }
         }

@@ -74,7 +74,7 @@ namespace AR
                     obj.AddComponent<CoatSyncController>();
                 }
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
             }
         }
@@ -289,11 +289,9 @@ namespace AR
 
         internal IEnumerator PollAndRegister()
         {
-            int attempts = 0;
             // Polls every half second until a messaging manager is present, with no attempt limit.
             while (!CoatNetworkPatches.TryRegisterOnce())
             {
-                attempts++;
                 yield return new WaitForSeconds(0.5f);
             }
             // Once registered, a joining client asks for all stored coat states so earlier choices
