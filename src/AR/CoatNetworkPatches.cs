@@ -194,8 +194,7 @@ namespace AR
             }
 
             // Buffer holds one ulong and one bool: 8 + 1 = 9 bytes.
-            FastBufferWriter writer = new FastBufferWriter(sizeof(ulong) + sizeof(bool), Allocator.Temp);
-            using (writer)
+            using (FastBufferWriter writer = new FastBufferWriter(sizeof(ulong) + sizeof(bool), Allocator.Temp))
             {
                 writer.WriteValueSafe(localNetId);
                 writer.WriteValueSafe(enabled);
@@ -208,8 +207,7 @@ namespace AR
             var nm = NetworkManager.Singleton;
             if (nm == null || nm.CustomMessagingManager == null) return;
 
-            FastBufferWriter writer = new FastBufferWriter(0, Allocator.Temp);
-            using (writer)
+            using (FastBufferWriter writer = new FastBufferWriter(0, Allocator.Temp))
             {
                 nm.CustomMessagingManager.SendNamedMessage(MsgCoatRequestAll, NetworkManager.ServerClientId, writer);
             }
@@ -230,8 +228,7 @@ namespace AR
                 return;
             }
 
-            FastBufferWriter writer = new FastBufferWriter(sizeof(ulong), Allocator.Temp);
-            using (writer)
+            using (FastBufferWriter writer = new FastBufferWriter(sizeof(ulong), Allocator.Temp))
             {
                 writer.WriteValueSafe(netId);
                 nm.CustomMessagingManager.SendNamedMessage(MsgCoatRequestOne, NetworkManager.ServerClientId, writer);
@@ -247,8 +244,7 @@ namespace AR
             // The server applies the state itself because it handles the broadcast rather than
             // relying on receiving its own message.
             ApplyCoatState(netId, enabled);
-            FastBufferWriter writer = new FastBufferWriter(sizeof(ulong) + sizeof(bool), Allocator.Temp);
-            using (writer)
+            using (FastBufferWriter writer = new FastBufferWriter(sizeof(ulong) + sizeof(bool), Allocator.Temp))
             {
                 writer.WriteValueSafe(netId);
                 writer.WriteValueSafe(enabled);
@@ -259,8 +255,7 @@ namespace AR
         static void SendCoatStateTo(ulong clientId, ulong netId, bool enabled)
         {
             var nm = NetworkManager.Singleton;
-            FastBufferWriter writer = new FastBufferWriter(sizeof(ulong) + sizeof(bool), Allocator.Temp);
-            using (writer)
+            using (FastBufferWriter writer = new FastBufferWriter(sizeof(ulong) + sizeof(bool), Allocator.Temp))
             {
                 writer.WriteValueSafe(netId);
                 writer.WriteValueSafe(enabled);
