@@ -13,10 +13,8 @@ using UnityEngine;
 
 namespace AR
 {
-    // --------------------------------------------------------------------
-    // 1. Harmony patches that ensure coat-state messages are registered
-    //    and that every player prefab has CoatSyncController.
-    // --------------------------------------------------------------------
+    // Harmony patches that ensure coat-state messages are registered
+    // and that every player prefab has CoatSyncController.
     internal static class CoatNetworkPatches
     {
         /// <summary>
@@ -35,9 +33,7 @@ namespace AR
         public static string MsgCoatRequestOne { get => $"{PluginGuid}_EC_CoatRequestOne"; } // client → server (single player)
         static bool _registrationCoroutineStarted = false;
 
-        // --------------------------------------------------------------------
-        // 1. Injection – add component to *player prefab* (found via Resources)
-        // --------------------------------------------------------------------
+        // Injection – add component to the player prefab (found via Resources)
         [HarmonyPatch(typeof(StartOfRound), "Awake")]
         [HarmonyPostfix]
         static void StartOfRound_Awake_Postfix()
@@ -79,9 +75,7 @@ namespace AR
             }
         }
 
-        // --------------------------------------------------------------------
-        // 2. Retry registration until CustomMessagingManager is available
-        // --------------------------------------------------------------------
+        // Retry registration until CustomMessagingManager is available
         internal static void RegisterCoatMessagesIfNeeded()
         {
             if (TryRegisterOnce())
@@ -110,9 +104,7 @@ namespace AR
             _registrationCoroutineStarted = false;
         }
 
-        // --------------------------------------------------------------------
-        // 3. TryRegisterOnce – register handlers once per NetworkManager instance
-        // --------------------------------------------------------------------
+        // Register handlers once per NetworkManager instance
         private static CustomMessagingManager _registeredMessagingManager = null;
 
         internal static bool TryRegisterOnce()
@@ -168,7 +160,7 @@ namespace AR
                 }
             });
 
-            // 3.1 Late registration for the actual host of a co-op lobby
+            // Late registration for the actual host of a co-op lobby
             cm.RegisterNamedMessageHandler(MsgCoatSet, (senderClientId, reader) =>
             {
                 if (!nm.IsServer) return;
@@ -182,9 +174,7 @@ namespace AR
             return true;
         }
 
-        // --------------------------------------------------------------------
-        // 4. Public client-side helpers
-        // --------------------------------------------------------------------
+        // Client-side helpers
         internal static void SendLocalCoatConfig(ulong localNetId, bool enabled)
         {
             var nm = NetworkManager.Singleton;
@@ -235,9 +225,7 @@ namespace AR
             }
         }
 
-        // --------------------------------------------------------------------
-        // 5. Server-side broadcast / apply helpers
-        // --------------------------------------------------------------------
+        // Server-side broadcast / apply helpers
         static void BroadcastCoatState(ulong netId, bool enabled)
         {
             var nm = NetworkManager.Singleton;
@@ -276,9 +264,7 @@ namespace AR
         }
     }
 
-    // --------------------------------------------------------------------
-    // 6. Runner coroutine for late NetworkManager creation
-    // --------------------------------------------------------------------
+    // Runner coroutine for late NetworkManager creation
     internal class CoatRegistrationRunner : MonoBehaviour
     {
 
